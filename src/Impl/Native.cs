@@ -238,7 +238,7 @@ namespace IBM.Taltavel.TTAPI.Impl
                     instanceStructure.transaction_id = (byte*)(void*)Marshal.AllocHGlobal(transactionID.Length);
                     try
                     {
-                        instanceStructure.size = (byte)transactionID.Length;
+                        instanceStructure.size = (ushort)transactionID.Length;
                         Marshal.Copy(transactionID, 0, (IntPtr)instanceStructure.transaction_id, transactionID.Length);
                     }
                     catch
