@@ -28,7 +28,7 @@ namespace TrackExample
 					started.InstanceID.TransactionID = transactionID;
 					started.InstanceID.TransactionData["source"] = "TrackExample";
 					started.HorizontalID.Caller = Caller.DOTNET;
-					started.HorizontalID.Link = "link-" + transactionID;
+					started.HorizontalID.Link = "TrackExample";
 					server.Track(started);
 
 					IEvent finished = server.CreateEvent();
