@@ -74,7 +74,7 @@ int CYTA_check_version_(unsigned int version)
 }
 
 /* Splits "host:port" at its last ':' into host (at most size bytes) and a port from 1 to 65535. */
-static int split_address(const char *address, char *host, size_t size, char *port)
+static int split_address(const char *address, char *host, size_t size, const char **port)
 {
     const char *colon = address ? strrchr(address, ':') : NULL;
     char *end;
@@ -88,17 +88,18 @@ static int split_address(const char *address, char *host, size_t size, char *por
         return E_ADDRESS;
     memcpy(host, address, colon - address);
     host[colon - address] = '\0';
-    sprintf(port, "%ld", number);
+    *port = colon + 1;
     return 0;
 }
 
 int CYTA_check_address(const char *module, const char *address)
 {
-    char host[256], port[8];
+    char host[256];
+    const char *port;
 
     if (module == NULL || module[0] != '\0')
         return E_MODULE;
-    return split_address(address, host, sizeof host, port);
+    return split_address(address, host, sizeof host, &port);
 }
 
 static int connect_once(const struct addrinfo *ai, unsigned int timeout)
@@ -109,25 +110,18 @@ static int connect_once(const struct addrinfo *ai, unsigned int timeout)
 
     if (fd < 0)
         return -1;
-    if (timeout == 0)
+    /* With a timeout the connect runs without blocking and poll waits for it. */
+    flags = fcntl(fd, F_GETFL);
+    if (timeout > 0)
+        fcntl(fd, F_SETFL, flags | O_NONBLOCK);
+    pfd.fd = fd;
+    pfd.events = POLLOUT;
+    if (connect(fd, ai->ai_addr, ai->ai_addrlen) != 0 && (timeout == 0 || errno != EINPROGRESS
+        || poll(&pfd, 1, (int)(timeout > 2000000 ? 2000000000 : timeout * 1000)) != 1
+        || getsockopt(fd, SOL_SOCKET, SO_ERROR, &error, &length) != 0 || error != 0))
     {
-        if (connect(fd, ai->ai_addr, ai->ai_addrlen) == 0)
-            return fd;
         close(fd);
         return -1;
-    }
-    flags = fcntl(fd, F_GETFL);
-    fcntl(fd, F_SETFL, flags | O_NONBLOCK);
-    if (connect(fd, ai->ai_addr, ai->ai_addrlen) != 0)
-    {
-        pfd.fd = fd;
-        pfd.events = POLLOUT;
-        if (errno != EINPROGRESS || poll(&pfd, 1, (int)(timeout > 2000000 ? 2000000000 : timeout * 1000)) != 1
-            || getsockopt(fd, SOL_SOCKET, SO_ERROR, &error, &length) != 0 || error != 0)
-        {
-            close(fd);
-            return -1;
-        }
     }
     fcntl(fd, F_SETFL, flags);
     return fd;
@@ -160,8 +154,8 @@ static int session_token(const char *filename)
 
 int CYTA_init(cyta_config_t *config)
 {
-    const char *address = "127.0.0.1:5455";
-    char host[256], port[8];
+    const char *address = "127.0.0.1:5455", *port;
+    char host[256];
     struct addrinfo hints, *list, *ai;
     session_t *session;
     unsigned int attempt;
@@ -171,12 +165,11 @@ int CYTA_init(cyta_config_t *config)
         return E_CONFIG;
     if (config->server != NULL)
     {
-        address = strchr(config->server, ':');
-        if (address == NULL || address != config->server)
+        if (config->server[0] != ':')
             return E_MODULE;
-        address++;
+        address = config->server + 1;
     }
-    if ((code = split_address(address, host, sizeof host, port)) != 0)
+    if ((code = split_address(address, host, sizeof host, &port)) != 0)
         return code;
     memset(&hints, 0, sizeof hints);
     hints.ai_family = AF_UNSPEC;
