@@ -88,7 +88,7 @@ namespace IBM.Taltavel.TTAPI
                 // Create the static server if there is none, if it has been
                 // closed or if a new address has been specified
                 //
-                if (m_PreviousServer == null || m_PreviousServer.Closed 
+                if (m_PreviousServer == null || m_PreviousServer.Disposed 
                     || 
                     ((m_PreviousAddress == null && address != null)
                     ||
@@ -107,7 +107,7 @@ namespace IBM.Taltavel.TTAPI
         /// <summary>
         /// Both fields are read and written only inside the lock above.
         /// </summary>
-        private static IServer m_PreviousServer = null;
+        private static IBM.Taltavel.TTAPI.Impl.Server m_PreviousServer = null;
         private static string m_PreviousAddress = null;
     }
 }

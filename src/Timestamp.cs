@@ -36,9 +36,13 @@ namespace IBM.Taltavel.TTAPI
         /// Value such that when it is used as the Timestamp of an Event
         /// it will be set to the current time and date by the API
         /// Client Library when the library sends the Inbound, Outbound
-        /// or Here Event.
+        /// or Here Event. Each read gives a new instance, so changing one
+        /// changes no other event's timestamp.
         /// </summary>
-		public static readonly Timestamp NOW = new Timestamp(0, 0);
+		public static Timestamp NOW
+		{
+			get { return new Timestamp(0, 0); }
+		}
 
         /// <summary>
         /// A value of 0:0 is treated as "stamp with the current time" when the library sends the

@@ -136,8 +136,7 @@ namespace IBM.Taltavel.TTAPI.Impl
             m_InstanceID = new InstanceID();
             m_HorizontalID = new AssociationID();
             m_VerticalID = new AssociationID();
-            // Each event gets its own 0:0 timestamp, which means "now" at send time; it is not the
-            // shared NOW instance.
+            // Each event gets its own 0:0 timestamp, which means "now" at send time.
             m_Timestamp = new Timestamp();
             m_HorizontalContext = new ValidatingHashtable();
             m_VerticalContext = new ValidatingHashtable();

@@ -138,6 +138,9 @@ namespace IBM.Taltavel.TTAPI.Impl
                     // While we have memory allocated, initialise the new struct with
                     // some safe values.
                     //
+                    current->next = null;
+                    current->name = null;
+                    current->value = null;
                     current->flags = 0;
 
                     // name

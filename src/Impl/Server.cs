@@ -8,6 +8,7 @@ namespace IBM.Taltavel.TTAPI.Impl {
 
     private readonly object m_SyncRoot = new object();
     private Config m_Config = null;
+    private bool m_Disposed = false;
 
     public string Address {
       get {
@@ -23,6 +24,15 @@ namespace IBM.Taltavel.TTAPI.Impl {
         lock ( m_SyncRoot ) {
           return !m_Config.Initialised;
         }
+      }
+    }
+
+    /// <summary>
+    /// True once Close or Dispose has run, which Closed cannot tell from a link not yet made.
+    /// </summary>
+    internal bool Disposed {
+      get {
+        return m_Disposed;
       }
     }
 
@@ -143,6 +153,9 @@ namespace IBM.Taltavel.TTAPI.Impl {
             Native.Close( ref m_Config );
         }
       }
+      m_Disposed = true;
+      AppDomain.CurrentDomain.DomainUnload -= new EventHandler( UnloadHandler );
+      AppDomain.CurrentDomain.ProcessExit -= new EventHandler( ExitHandler );
       GC.SuppressFinalize( this );
     }
 

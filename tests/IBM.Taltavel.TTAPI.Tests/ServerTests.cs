@@ -1,6 +1,7 @@
 namespace IBM.Taltavel.TTAPI.Tests
 {
 	using System;
+	using System.Collections;
 	using System.Globalization;
 	using System.IO;
 	using System.Net;
@@ -64,7 +65,6 @@ namespace IBM.Taltavel.TTAPI.Tests
 			using (Collector second = new Collector())
 			{
 				IServer shared = ServerFactory.GetServer(first.Address, true);
-				shared.GetToken();
 				Assert.Same(shared, ServerFactory.GetServer(first.Address, true));
 
 				IServer moved = ServerFactory.GetServer(second.Address, true);
@@ -105,6 +105,19 @@ namespace IBM.Taltavel.TTAPI.Tests
 			File.Delete(tokenFile);
 		}
 
+		/// <summary>
+		/// An application's own event whose horizontal context is a plain, unchecked Hashtable.
+		/// </summary>
+		private sealed class PlainContextEvent : IBM.Taltavel.TTAPI.Impl.Event, IEvent
+		{
+			internal readonly Hashtable Context = new Hashtable();
+
+			IDictionary IEvent.HorizontalContext
+			{
+				get { return Context; }
+			}
+		}
+
 		[Fact]
 		public void Track_SendsEveryPartOfTheEvent()
 		{
@@ -131,11 +144,26 @@ namespace IBM.Taltavel.TTAPI.Tests
 					+ new string('t', 300) + " txdata={data=a%20%FF} h.caller=230 h.link=up h.stitches={s=1}"
 					+ " v.caller=8 v.link=%01%02 v.stitches={b=} hctx={h=x%3Dy} vctx={v=}", collector.ReadLine());
 
+				// Changing a timestamp taken from NOW leaves NOW at 0:0 for the next event.
+				e.Timestamp = Timestamp.NOW;
+				e.Timestamp.Seconds = 1;
 				e.Timestamp = Timestamp.NOW;
 				server.Track(e);
 				string time = collector.ReadLine().Split(' ')[2];
 				double now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() / 1000.0;
 				Assert.InRange(double.Parse(time.Substring("time=".Length), CultureInfo.InvariantCulture), now - 10, now + 1);
+
+				// An entry that is neither string nor bytes fails the track; the session goes on.
+				PlainContextEvent plain = new PlainContextEvent();
+				plain.Context["a"] = "1";
+				plain.Context["b"] = 2;
+				plain.Context[3] = "c";
+				Assert.Throws<InvalidCastException>(() => server.Track(plain));
+				plain.Context.Remove("b");
+				Assert.Throws<InvalidCastException>(() => server.Track(plain));
+				plain.Context.Remove(3);
+				server.Track(plain);
+				Assert.EndsWith(" hctx={a=1} vctx={}", collector.ReadLine());
 			}
 		}
 
