@@ -19,7 +19,7 @@ namespace IBM.Taltavel.TTAPI.Impl
         /// </summary>
         static Native()
         {
-            CheckError(CYTA_check_version_(0));
+            CheckError(CYTA_check_version_(Constants.CYTAPI_VERSION));
         }
 
         [DllImport("ttapi.dll")]
