@@ -32,7 +32,7 @@ namespace IBM.Taltavel.TTAPI.Impl
                 {
                     // Unnamed values are accepted only in the user range 200 to 255, so 199 or 256
                     // throws, while 230 is stored.
-                    if ((int)value < (int)Caller.USER || (int)value > (int)Caller.MAX_USER)
+                    if (value < Caller.USER || value > Caller.MAX_USER)
                         throw new ArgumentException("Invalid caller type: " + value);
                 }
                 m_Caller = value; 
@@ -106,7 +106,7 @@ namespace IBM.Taltavel.TTAPI.Impl
             {
                 // The limit is in UTF-8 bytes, not characters: 100 three-byte characters give 300
                 // bytes and are rejected.
-                if (value != null && value.Length > (Byte)Byte.MaxValue)
+                if (value != null && value.Length > Byte.MaxValue)
                     throw new System.ArgumentOutOfRangeException("length > " + Byte.MaxValue);
 
                 m_Link = value;

@@ -46,7 +46,7 @@ namespace IBM.Taltavel.TTAPI.Impl
 					try
 					{
 						byte[] encoding = new UTF8Encoding().GetBytes(value);
-						byte* cdata = (byte*)(void*)Marshal.AllocHGlobal(encoding.Length + 1);
+						byte* cdata = (byte*)Marshal.AllocHGlobal(encoding.Length + 1);
 		
 						try
 						{
@@ -109,7 +109,7 @@ namespace IBM.Taltavel.TTAPI.Impl
 			{
 				// After Reset the pointer is zero, so this reports false instead of dereferencing
 				// freed memory.
-				if (unmanaged == (cyta_config_t*)(void*)IntPtr.Zero)
+				if (unmanaged == null)
 				    return false;
 
 				// The handle is set by the native init call, so a non-zero handle marks a live
@@ -125,7 +125,7 @@ namespace IBM.Taltavel.TTAPI.Impl
 
 			// build configuration structure.
             //
-            unmanaged = (cyta_config_t*)(void*)Marshal.AllocHGlobal(sizeof(cyta_config_t));
+            unmanaged = (cyta_config_t*)Marshal.AllocHGlobal(sizeof(cyta_config_t));
             // Every field is zeroed because memory from AllocHGlobal is uninitialised, and the
             // native side reads these fields.
             unmanaged->server = (IntPtr)0;
@@ -147,7 +147,7 @@ namespace IBM.Taltavel.TTAPI.Impl
 		/// </summary>
 		unsafe internal void Reset()
 		{
-			if (unmanaged != (cyta_config_t*)0)
+			if (unmanaged != null)
 			{
 				if (m_Address != null && unmanaged->server != (IntPtr)0)
 					Marshal.FreeHGlobal(unmanaged->server);
@@ -158,7 +158,7 @@ namespace IBM.Taltavel.TTAPI.Impl
 				// The owned strings must be freed first, because their pointers live inside this
 				// block.
 				Marshal.FreeHGlobal((IntPtr)unmanaged);
-				unmanaged = (cyta_config_t*)(void*)IntPtr.Zero;
+				unmanaged = null;
 			}
 		}
 

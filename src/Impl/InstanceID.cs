@@ -82,7 +82,7 @@ namespace IBM.Taltavel.TTAPI.Impl
             set
             {
                 // The limit is in UTF-8 bytes, so at most 65535 bytes can be stored.
-                if (value != null && value.Length > (UInt16)UInt16.MaxValue)
+                if (value != null && value.Length > UInt16.MaxValue)
                     throw new System.ArgumentOutOfRangeException("value.length > " + UInt16.MaxValue);
 
                 m_TransactionID = value;

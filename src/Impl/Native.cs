@@ -124,7 +124,7 @@ namespace IBM.Taltavel.TTAPI.Impl
             try
             {
                 cyta_values_list_t* previous = null;
-                cyta_values_list_t* current = (cyta_values_list_t*)(void*)buffer;
+                cyta_values_list_t* current = (cyta_values_list_t*)buffer;
                 foreach (DictionaryEntry entry in dict)
                 {
                     // Link struct onto end of list.
@@ -151,7 +151,7 @@ namespace IBM.Taltavel.TTAPI.Impl
                     if (key == null)
                         key = utf8.GetBytes((String)entry.Key);
 
-                    current->name = (byte*)(void*)Marshal.AllocHGlobal(key.Length + 1);
+                    current->name = (byte*)Marshal.AllocHGlobal(key.Length + 1);
                     Marshal.Copy(key, 0, (IntPtr)current->name, key.Length);
                     current->name[key.Length] = 0;
                     
@@ -172,7 +172,7 @@ namespace IBM.Taltavel.TTAPI.Impl
                             // but C++ binding would treat the value as an empty constant.
                             //
                             if (valueString.Length > 0)
-                                valueBytes = utf8.GetBytes((String)entry.Value);
+                                valueBytes = utf8.GetBytes(valueString);
                         }
 
                         if (valueBytes != null && valueBytes.Length > 0)
@@ -180,7 +180,7 @@ namespace IBM.Taltavel.TTAPI.Impl
                             // The size field is 16 bits; the validator caps byte-array values at
                             // 65535 bytes.
                             current->size = (ushort)valueBytes.Length;
-                            current->value = (byte*)(void*)Marshal.AllocHGlobal(valueBytes.Length);
+                            current->value = (byte*)Marshal.AllocHGlobal(valueBytes.Length);
                             Marshal.Copy(valueBytes, 0, (IntPtr)current->value, valueBytes.Length);
                         }
                         else
@@ -204,12 +204,12 @@ namespace IBM.Taltavel.TTAPI.Impl
                 // The last node terminates the list; previous is non-null because Count was
                 // greater than zero.
                 previous->next = null;
-                list = (cyta_values_list_t*)(void*)buffer;
+                list = (cyta_values_list_t*)buffer;
             }
             catch
             {
                 // Partially built nodes are freed.
-                FreeList((cyta_values_list_t*)(void*)buffer);
+                FreeList((cyta_values_list_t*)buffer);
                 throw;
             }
         }
@@ -238,7 +238,7 @@ namespace IBM.Taltavel.TTAPI.Impl
                 // A null or empty id leaves transaction_id null with size 0.
                 if (transactionID != null && transactionID.Length > 0)
                 {
-                    instanceStructure.transaction_id = (byte*)(void*)Marshal.AllocHGlobal(transactionID.Length);
+                    instanceStructure.transaction_id = (byte*)Marshal.AllocHGlobal(transactionID.Length);
                     try
                     {
                         instanceStructure.size = (ushort)transactionID.Length;
@@ -283,7 +283,7 @@ namespace IBM.Taltavel.TTAPI.Impl
             {
                 if (linkBytes != null && linkBytes.Length > 0)
                 {
-                    associationStructure.link_id = (byte*)(void*)Marshal.AllocHGlobal(linkBytes.Length);
+                    associationStructure.link_id = (byte*)Marshal.AllocHGlobal(linkBytes.Length);
                     try
                     {
                         associationStructure.link_id_size = (byte)linkBytes.Length;
@@ -305,7 +305,7 @@ namespace IBM.Taltavel.TTAPI.Impl
 
         private static unsafe void FreeInstanceID(ref cyta_instance_id_t instance)
         {
-            if (instance.transaction_id != (byte*)(void*)IntPtr.Zero)
+            if (instance.transaction_id != null)
                 Marshal.FreeHGlobal((IntPtr)instance.transaction_id);
             
             FreeList(instance.transaction_data);
@@ -313,7 +313,7 @@ namespace IBM.Taltavel.TTAPI.Impl
 
         private static unsafe void FreeAssociationID(ref cyta_association_id_t association)
         {
-            if (association.link_id != (byte*)(void*)IntPtr.Zero)
+            if (association.link_id != null)
                 Marshal.FreeHGlobal((IntPtr)association.link_id);
 
             FreeList(association.stitch_ids);
@@ -342,7 +342,7 @@ namespace IBM.Taltavel.TTAPI.Impl
             eventStructure = new cyta_event_t();
             eventStructure.type = (uint)eventObject.Type;
             eventStructure.reserved1 = null;
-            eventStructure.blocked = eventObject.Blocked ? (byte)1 : (byte)0; 
+            eventStructure.blocked = eventObject.Blocked ? 1 : 0; 
             unsafe
             {
                 // This is safe, because of the fixed type declaration

@@ -23,7 +23,7 @@ namespace IBM.Taltavel.TTAPI.Impl
                 // Keys must be 1 to 255 long, because an empty name cannot be sent.
                 if (key.Length == 0)
                     throw new ArgumentOutOfRangeException("key.Length == 0");
-                if (key.Length > (Byte)Byte.MaxValue)
+                if (key.Length > Byte.MaxValue)
                     throw new ArgumentOutOfRangeException("key.Length > 255");
             }
             else if (key_ is Byte[])
@@ -31,7 +31,7 @@ namespace IBM.Taltavel.TTAPI.Impl
                 Byte[] key = (Byte[])key_;
                 if (key.Length == 0)
                     throw new ArgumentOutOfRangeException("key.length == 0");
-                if (key.Length > (Byte)Byte.MaxValue)
+                if (key.Length > Byte.MaxValue)
                     throw new ArgumentOutOfRangeException("key.length > 255");
             }
             else
