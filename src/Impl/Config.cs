@@ -33,10 +33,10 @@ namespace IBM.Taltavel.TTAPI.Impl
 
 				if (value == null)
 				{
-					if (oldPtr != (IntPtr)0)
+					if (oldPtr != IntPtr.Zero)
 						Marshal.FreeHGlobal(oldPtr);
 
-					unmanaged->token_filename = (IntPtr)0;
+					unmanaged->token_filename = IntPtr.Zero;
 					m_TokenFilename = null;
 				}
 				else
@@ -114,7 +114,7 @@ namespace IBM.Taltavel.TTAPI.Impl
 
 				// The handle is set by the native init call, so a non-zero handle marks a live
 				// session.
-				return unmanaged->handle != (IntPtr)0;
+				return unmanaged->handle != IntPtr.Zero;
 			}
 		}
 
@@ -128,12 +128,12 @@ namespace IBM.Taltavel.TTAPI.Impl
             unmanaged = (cyta_config_t*)Marshal.AllocHGlobal(sizeof(cyta_config_t));
             // Every field is zeroed because memory from AllocHGlobal is uninitialised, and the
             // native side reads these fields.
-            unmanaged->server = (IntPtr)0;
+            unmanaged->server = IntPtr.Zero;
             unmanaged->connect_timeout = 0;
             unmanaged->connect_retries = 0;
             unmanaged->connect_retry_interval = 0;
-            unmanaged->handle = (IntPtr)0;
-            unmanaged->token_filename = (IntPtr)0;
+            unmanaged->handle = IntPtr.Zero;
+            unmanaged->token_filename = IntPtr.Zero;
             unmanaged->queue_size = 0;
 
             // The address is converted to ANSI, not UTF-8, unlike the token filename.
@@ -149,10 +149,10 @@ namespace IBM.Taltavel.TTAPI.Impl
 		{
 			if (unmanaged != null)
 			{
-				if (m_Address != null && unmanaged->server != (IntPtr)0)
+				if (m_Address != null && unmanaged->server != IntPtr.Zero)
 					Marshal.FreeHGlobal(unmanaged->server);
 
-				if (m_TokenFilename != null && unmanaged->token_filename != (IntPtr)0)
+				if (m_TokenFilename != null && unmanaged->token_filename != IntPtr.Zero)
 					Marshal.FreeHGlobal(unmanaged->token_filename);
 
 				// The owned strings must be freed first, because their pointers live inside this
